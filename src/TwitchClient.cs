@@ -60,7 +60,7 @@ namespace Display_Gif_to_Twitch
             Random r = new Random();
             // A fresh random number gives each connection its own nickname.
             string username = "justinfan" + r.Next(1000000, 1000000000);
-            twitchClient = new TcpClient("irc.chat.twitch.tv", 6667);
+            twitchClient = new TcpClient(config.chatServer, 6667);
             reader = new StreamReader(twitchClient.GetStream());
             writer = new StreamWriter(twitchClient.GetStream());
 
@@ -80,8 +80,9 @@ namespace Display_Gif_to_Twitch
 
             Gif gif;
 
-            // Skips reading when no bytes wait, so an idle chat does not hold up the loop.
-            if (twitchClient.Available > 0)
+            // Reads while lines wait on the socket or in the reader's buffer, and skips reading when
+            // none do, so an idle chat does not hold up the loop.
+            while (twitchClient.Available > 0 || reader.Peek() >= 0)
             {
                 var message = reader.ReadLine();
                 if (message.Contains("PRIVMSG"))
@@ -107,7 +108,7 @@ namespace Display_Gif_to_Twitch
         private Gif GetGif(string word)
         {
             WebRequest myWebRequest = HttpWebRequest.Create(
-                    string.Format("https://tenor.googleapis.com/v2/search?q={0}&key={1}&client_key=gifs%20for%20stream&limit=1&media_filter=gif&random={2}&contentfilter={3}&country=US&locale=en_US", Uri.EscapeDataString(word ?? ""), config.APIKey, config.random, filtering));
+                    string.Format("{4}/v2/search?q={0}&key={1}&client_key=gifs%20for%20stream&limit=1&media_filter=gif&random={2}&contentfilter={3}&country=US&locale=en_US", Uri.EscapeDataString(word ?? ""), config.APIKey, config.random, filtering, config.tenorServer));
             WebResponse myWebResponse = myWebRequest.GetResponse();
 
             Stream streamResponse = myWebResponse.GetResponseStream();
@@ -122,7 +123,7 @@ namespace Display_Gif_to_Twitch
             int.TryParse(dimensions[1].Replace(',', ' ').Trim(), out int width);
             int.TryParse(dimensions[2].Replace(',', ' ').Trim(), out int height);
 
-            gifURL = "https://media.tenor.com" + gifURL;
+            gifURL = config.mediaServer + gifURL;
 
             return new Gif(gifURL, height, width);
         }

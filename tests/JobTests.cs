@@ -1,0 +1,136 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Display_Gif_to_Twitch;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the program's window against the stand-ins, one channel a test; the stand-ins print the
+    /// messages they relay and the searches they receive into the log.
+    /// </summary>
+    public class JobTests
+    {
+        private static readonly StringWriter log = new StringWriter();
+
+        static JobTests()
+        {
+            Console.SetOut(TextWriter.Synchronized(log));
+            new Stubs.Chat().Start();
+            new Stubs.Tenor().Start();
+        }
+
+        private static void EnterNewFolder()
+        {
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        }
+
+        /// <summary>
+        /// Starts the window as Program.Main does, on a thread of its own, in a working folder whose
+        /// config.json points at the stand-ins, and waits until a viewer in the channel sees it join.
+        /// </summary>
+        private static GifsOnTwitch Start(string channel, int filter = 3)
+        {
+            EnterNewFolder();
+            File.WriteAllText("config.json", "{\"channelName\": \"" + channel + "\", \"APIKey\": \"key\", \"filter\": " + filter
+                + ", \"random\": false, \"chatServer\": \"localhost\", \"tenorServer\": \"http://localhost:8080\", \"mediaServer\": \"http://localhost:8080\"}");
+            StreamReader watcher = Say(channel, null);
+            watcher.ReadLine();
+            GifsOnTwitch form = null;
+            new Thread(() => Application.Run(form = new GifsOnTwitch())) { IsBackground = true }.Start();
+            Assert.Matches("^:justinfan\\d+!.* JOIN #" + channel + "$", watcher.ReadLine());
+            Wait(() => form != null && form.Visible);
+            return form;
+        }
+
+        /// <summary>
+        /// Connects a viewer that joins the channel and, right behind its JOIN, says the text if there
+        /// is one.
+        /// </summary>
+        private static StreamReader Say(string channel, string text)
+        {
+            TcpClient viewer = new TcpClient("localhost", 6667) { ReceiveTimeout = 10000 };
+            byte[] lines = Encoding.UTF8.GetBytes("NICK viewer\r\nJOIN #" + channel + "\r\n" + (text == null ? "" : "PRIVMSG #" + channel + " :" + text + "\r\n"));
+            viewer.GetStream().Write(lines, 0, lines.Length);
+            return new StreamReader(viewer.GetStream());
+        }
+
+        /// <summary>
+        /// Says the text to a new window and returns what the stand-ins printed until its GIF showed.
+        /// </summary>
+        private static string Search(string channel, int filter, string text)
+        {
+            GifsOnTwitch form = Start(channel, filter);
+            int seen = log.ToString().Length;
+            Say(channel, text);
+            Wait(() => form.pictureBox1.Image != null);
+            return log.ToString().Substring(seen);
+        }
+
+        private static void Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void StartJoinsTheConfiguredChannel()
+        {
+            Start("start");
+        }
+
+        [Fact]
+        public void StartWithoutConfigThrows()
+        {
+            EnterNewFolder();
+            Assert.Throws<FileNotFoundException>(() => new GifsOnTwitch());
+        }
+
+        [Fact]
+        public void ChatMessageShowsItsGifAtItsSize()
+        {
+            GifsOnTwitch form = Start("message");
+            Say("message", "dog");
+            Wait(() => form.Height == 100);
+            Assert.NotNull(form.pictureBox1.Image);
+            Assert.Equal(new Size(120, 90), form.pictureBox1.Size);
+            Assert.Equal(120, form.Width);
+        }
+
+        [Fact]
+        public void QuietChatClearsThePictureAfterTenSeconds()
+        {
+            GifsOnTwitch form = Start("quiet");
+            Say("quiet", "dog");
+            Wait(() => form.pictureBox1.Image != null);
+            Thread.Sleep(9000);
+            Assert.NotNull(form.pictureBox1.Image);
+            Wait(() => form.pictureBox1.Image == null);
+        }
+
+        [Theory]
+        [InlineData(1, "off")]
+        [InlineData(2, "low")]
+        [InlineData(3, "medium")]
+        [InlineData(4, "high")]
+        [InlineData(0, "")]
+        public void FilterSendsItsContentFilter(int filter, string contentfilter)
+        {
+            Assert.Contains("&contentfilter=" + contentfilter + "&", Search("filter" + filter, filter, "dog"));
+        }
+
+        [Fact]
+        public void TaggedMessageWithAColonSearchesTheTextBeforeIt()
+        {
+            Assert.Contains("search ?q=cat&", Search("colon", 3, "cat: dance"));
+        }
+    }
+}
