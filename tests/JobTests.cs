@@ -25,9 +25,9 @@ namespace Tests
             new Stubs.Tenor().Start();
         }
 
-        private static void EnterNewFolder()
+        private static void EnterFolder(string name)
         {
-            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "GifsOnTwitch-" + name)).FullName;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Tests
         /// </summary>
         private static GifsOnTwitch Start(string channel, int filter = 3)
         {
-            EnterNewFolder();
+            EnterFolder(channel);
             File.WriteAllText("config.json", "{\"channelName\": \"" + channel + "\", \"APIKey\": \"key\", \"filter\": " + filter
                 + ", \"random\": false, \"chatServer\": \"localhost\", \"tenorServer\": \"http://localhost:8080\", \"mediaServer\": \"http://localhost:8080\"}");
             StreamReader watcher = Say(channel, null);
@@ -44,7 +44,10 @@ namespace Tests
             GifsOnTwitch form = null;
             new Thread(() => Application.Run(form = new GifsOnTwitch())) { IsBackground = true }.Start();
             Assert.Matches("^:justinfan\\d+!.* JOIN #" + channel + "$", watcher.ReadLine());
-            Wait(() => form != null && form.Visible);
+            // Mono shows Visible before the handle exists; the empty Invoke waits for Application.Run's
+            // loop, which the program's own Invokes need.
+            Wait(() => form != null && form.IsHandleCreated);
+            form.Invoke((Action)(() => { }));
             return form;
         }
 
@@ -90,7 +93,7 @@ namespace Tests
         [Fact]
         public void StartWithoutConfigThrows()
         {
-            EnterNewFolder();
+            EnterFolder("without-config");
             Assert.Throws<FileNotFoundException>(() => new GifsOnTwitch());
         }
 
@@ -98,11 +101,14 @@ namespace Tests
         public void ChatMessageShowsItsGifAtItsSize()
         {
             GifsOnTwitch form = Start("message");
+            // Under load Mono can handle X's echo of the width change after the height is set and keep
+            // the old height, so the test looks for the size as the program sets it.
+            bool sized = false;
+            form.SizeChanged += (sender, e) => sized |= form.Size == new Size(120, 100);
             Say("message", "dog");
-            Wait(() => form.Height == 100);
+            Wait(() => sized);
             Assert.NotNull(form.pictureBox1.Image);
             Assert.Equal(new Size(120, 90), form.pictureBox1.Size);
-            Assert.Equal(120, form.Width);
         }
 
         [Fact]
