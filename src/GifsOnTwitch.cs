@@ -61,7 +61,8 @@ namespace Display_Gif_to_Twitch
                 {
                     sw.Stop();
                     sw.Reset();
-                    pictureBox1.Image = null;
+                    // The picture box belongs to the window's thread.
+                    pictureBox1.Invoke((Action)(() => pictureBox1.Image = null));
 
                 }
                 System.Threading.Thread.Sleep(100);

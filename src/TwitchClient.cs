@@ -85,6 +85,12 @@ namespace Display_Gif_to_Twitch
             while (twitchClient.Available > 0 || reader.Peek() >= 0)
             {
                 var message = reader.ReadLine();
+                // Twitch drops a connection that leaves its keep-alive ping unanswered.
+                if (message.StartsWith("PING"))
+                {
+                    writer.WriteLine("PONG" + message.Substring(4));
+                    writer.Flush();
+                }
                 if (message.Contains("PRIVMSG"))
                 {
                     string work = message.Split(new[] { "PRIVMSG #" }, StringSplitOptions.None)[1];
@@ -93,9 +99,19 @@ namespace Display_Gif_to_Twitch
                     // :cat dance" gives "cat dance".
                     work = work.Split(':')[1];
 
-                    gif = GetGif(work);
-                    // Load downloads on this worker thread; size changes go through Invoke.
-                    f.pictureBox1.Load(gif.url);
+                    try
+                    {
+                        gif = GetGif(work);
+                        // The picture box belongs to the window's thread, so loading and size changes
+                        // go through Invoke.
+                        f.pictureBox1.Invoke((Action)(() => f.pictureBox1.Load(gif.url)));
+                    }
+                    catch (Exception)
+                    {
+                        // A search without results or a failed request skips this message; chat
+                        // goes on.
+                        continue;
+                    }
                     f.pictureBox1.Invoke((Action)(() => f.pictureBox1.Width = gif.width));
                     f.pictureBox1.Invoke((Action)(() => f.pictureBox1.Height = gif.height));
                     f.Invoke((Action)(() => f.Width = gif.width));
@@ -114,6 +130,8 @@ namespace Display_Gif_to_Twitch
             Stream streamResponse = myWebResponse.GetResponseStream();
             StreamReader sreader = new StreamReader(streamResponse);
             string responseFromServer = sreader.ReadToEnd();
+            // Frees the connection for the next search.
+            myWebResponse.Close();
 
             // With limit=1 the first media host match is the result, and its path ends at the next
             // quote. An empty result throws.

@@ -1,5 +1,5 @@
 // Stand-in for Twitch's chat server: IRC over TCP on localhost port 6667, with only the commands
-// NICK, JOIN, CAP REQ :twitch.tv/tags and PRIVMSG.
+// NICK, JOIN, CAP REQ :twitch.tv/tags, PRIVMSG, and PING and PONG.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,6 +69,10 @@ namespace Stubs
                     {
                         Relay(me, line);
                     }
+                    else if (line.StartsWith("PONG "))
+                    {
+                        Console.WriteLine(me.channel + " " + line);
+                    }
                 }
             }
             catch (IOException)
@@ -77,6 +81,20 @@ namespace Stubs
             lock (clients)
             {
                 clients.Remove(me);
+            }
+        }
+
+        /// <summary>
+        /// Sends Twitch's keep-alive ping to every client in the channel; it prints their answers.
+        /// </summary>
+        public void Ping(string channel)
+        {
+            lock (clients)
+            {
+                foreach (Client to in clients.FindAll(c => c.channel == channel))
+                {
+                    to.writer.WriteLine("PING :tmi.twitch.tv");
+                }
             }
         }
 

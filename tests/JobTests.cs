@@ -18,10 +18,14 @@ namespace Tests
     {
         private static readonly StringWriter log = new StringWriter();
 
+        private static readonly Stubs.Chat chat = new Stubs.Chat();
+
         static JobTests()
         {
             Console.SetOut(TextWriter.Synchronized(log));
-            new Stubs.Chat().Start();
+            // Mono then throws, as .NET does under a debugger, when another thread touches the window.
+            Control.CheckForIllegalCrossThreadCalls = true;
+            chat.Start();
             new Stubs.Tenor().Start();
         }
 
@@ -88,6 +92,8 @@ namespace Tests
         public void StartJoinsTheConfiguredChannel()
         {
             Start("start");
+            chat.Ping("#start");
+            Wait(() => log.ToString().Contains("#start PONG :tmi.twitch.tv"));
         }
 
         [Fact]
@@ -105,6 +111,9 @@ namespace Tests
             // the old height, so the test looks for the size as the program sets it.
             bool sized = false;
             form.SizeChanged += (sender, e) => sized |= form.Size == new Size(120, 100);
+            // A search without results leaves the next message its GIF.
+            Say("message", "zebra");
+            Wait(() => log.ToString().Contains("search ?q=zebra&"));
             Say("message", "dog");
             Wait(() => sized);
             Assert.NotNull(form.pictureBox1.Image);
@@ -120,6 +129,8 @@ namespace Tests
             Thread.Sleep(9000);
             Assert.NotNull(form.pictureBox1.Image);
             Wait(() => form.pictureBox1.Image == null);
+            Say("quiet", "dog");
+            Wait(() => form.pictureBox1.Image != null);
         }
 
         [Theory]
