@@ -29,6 +29,15 @@ namespace Tests
             new Stubs.Tenor().Start();
         }
 
+        private static string Log()
+        {
+            // Console.Out takes this lock for each write.
+            lock (Console.Out)
+            {
+                return log.ToString();
+            }
+        }
+
         private static void EnterFolder(string name)
         {
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "GifsOnTwitch-" + name)).FullName;
@@ -73,10 +82,10 @@ namespace Tests
         private static string Search(string channel, int filter, string text)
         {
             GifsOnTwitch form = Start(channel, filter);
-            int seen = log.ToString().Length;
+            int seen = Log().Length;
             Say(channel, text);
             Wait(() => form.pictureBox1.Image != null);
-            return log.ToString().Substring(seen);
+            return Log().Substring(seen);
         }
 
         private static void Wait(Func<bool> done)
@@ -93,7 +102,7 @@ namespace Tests
         {
             Start("start");
             chat.Ping("#start");
-            Wait(() => log.ToString().Contains("#start PONG :tmi.twitch.tv"));
+            Wait(() => Log().Contains("#start PONG :tmi.twitch.tv"));
         }
 
         [Fact]
@@ -107,17 +116,17 @@ namespace Tests
         public void ChatMessageShowsItsGifAtItsSize()
         {
             GifsOnTwitch form = Start("message");
-            // Under load Mono can handle X's echo of the width change after the height is set and keep
-            // the old height, so the test looks for the size as the program sets it.
-            bool sized = false;
+            // Under load Mono can handle X's echo of an earlier size change after the program's and
+            // keep the old size, so the test looks for the sizes as the program sets them.
+            bool sized = false, pictured = false;
             form.SizeChanged += (sender, e) => sized |= form.Size == new Size(120, 100);
+            form.pictureBox1.SizeChanged += (sender, e) => pictured |= form.pictureBox1.Size == new Size(120, 90);
             // A search without results leaves the next message its GIF.
             Say("message", "zebra");
-            Wait(() => log.ToString().Contains("search ?q=zebra&"));
+            Wait(() => Log().Contains("search ?q=zebra&"));
             Say("message", "dog");
-            Wait(() => sized);
+            Wait(() => sized && pictured);
             Assert.NotNull(form.pictureBox1.Image);
-            Assert.Equal(new Size(120, 90), form.pictureBox1.Size);
         }
 
         [Fact]
