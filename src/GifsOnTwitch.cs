@@ -44,7 +44,6 @@ namespace Display_Gif_to_Twitch
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
             Stopwatch sw = new Stopwatch();
-            TimeSpan ts = sw.Elapsed;
             while (true)
             {
                 // Each displayed GIF restarts the quiet timer.
@@ -55,9 +54,8 @@ namespace Display_Gif_to_Twitch
                 }
 
 
-                ts = sw.Elapsed;
                 // Before the first message the stopwatch sits idle at zero, so nothing is cleared.
-                if (ts.TotalSeconds > 10)
+                if (sw.Elapsed.TotalSeconds > 10)
                 {
                     sw.Stop();
                     sw.Reset();
