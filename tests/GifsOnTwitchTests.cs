@@ -14,13 +14,13 @@ namespace Tests
     /// Runs the program's window against the stand-ins, one channel a test; the stand-ins print the
     /// messages they relay and the searches they receive into the log.
     /// </summary>
-    public class JobTests
+    public class GifsOnTwitchTests
     {
         private static readonly StringWriter log = new StringWriter();
 
         private static readonly Stubs.Chat chat = new Stubs.Chat();
 
-        static JobTests()
+        static GifsOnTwitchTests()
         {
             Console.SetOut(TextWriter.Synchronized(log));
             // Mono then throws, as .NET does under a debugger, when another thread touches the window.
